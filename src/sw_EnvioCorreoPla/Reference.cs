@@ -15,4 +15,36 @@ namespace GreekBusiness.sw_EnvioCorreoPla {
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
     public delegate void EnviaCorreoPruebaCompletedEventHandler(object sender, EnviaCorreoPruebaCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public partial class EnviaCorreoCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        internal EnviaCorreoCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public partial class Recibiendo_DocumentoCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        internal Recibiendo_DocumentoCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public partial class EnviaCorreoArcCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        internal EnviaCorreoArcCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public partial class EnviaCorreoPruebaCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        internal EnviaCorreoPruebaCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
 }
