@@ -12,7 +12,8 @@ namespace StubsGreek
         public static void Main(string[] args)
         {
             new ServidorSql(args).Inicia(1433);
-            Console.WriteLine("SQL Server stand-in on 127.0.0.1:1433");
+            new ServidorDisponibilidad().Inicia("http://*:5080/");
+            Console.WriteLine("SQL Server stand-in on 127.0.0.1:1433, availability service stand-in on port 5080");
             Thread.Sleep(Timeout.Infinite);
         }
     }

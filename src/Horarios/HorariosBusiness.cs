@@ -342,9 +342,9 @@ namespace GreekBusiness.Horarios
 
                     }
 
-                    // Available is written as total minus occupied. Blocked seats are not
-                    // subtracted here.
-                    M_Ocupacion.F_SET_UPDATE_TBL_OCUPACION_SELECCION(sID_OCUPACION, iOcupados.ToString(), (iTotalAsientos - iOcupados).ToString(),
+                    // Available is written as total minus occupied and blocked, as in
+                    // Bloquear_Asiento.
+                    M_Ocupacion.F_SET_UPDATE_TBL_OCUPACION_SELECCION(sID_OCUPACION, iOcupados.ToString(), (iTotalAsientos - (iOcupados + iBloqueados)).ToString(),
                         iBloqueados.ToString(), sStatusSeleccion, sConexion);
 
                 }
@@ -467,10 +467,10 @@ namespace GreekBusiness.Horarios
                             sStatusSeleccion = sStatusSeleccion + "|0";
                     }
                 }
-                // The new row is written with "1" and total minus one, matching the single seat
-                // marked "#". iBloqueados is still 0 on this path.
-                sID_OCUPACION = M_Ocupacion.F_SET_INSERT_TBL_OCUPACION(sFecha, sHora, iID_Ubicacion.ToString(), iTotalAsientos.ToString(), "1", (iTotalAsientos - 1).ToString(),
-                    iBloqueados.ToString(), sStatusSeleccion, "SYSADM", sConexion);
+                // The new row is written with none occupied, one blocked and total minus one
+                // available, matching the single seat marked "#".
+                sID_OCUPACION = M_Ocupacion.F_SET_INSERT_TBL_OCUPACION(sFecha, sHora, iID_Ubicacion.ToString(), iTotalAsientos.ToString(), "0", (iTotalAsientos - 1).ToString(),
+                    "1", sStatusSeleccion, "SYSADM", sConexion);
             }
         }
     }
