@@ -36,16 +36,22 @@ namespace GreekBusiness.Tests
             return new ParametrosHorariosEntidad { Fecha = "20261213", Hora = sHora, Seccion = sSeccion };
         }
 
-        static DataTable Sql(string sQuery)
+        /// <summary>
+        /// Runs sQuery on the stand-in with pValores bound as @p0, @p1, ...
+        /// </summary>
+        static DataTable Sql(string sQuery, params object[] pValores)
         {
             DataTable dt = new DataTable();
-            new SqlDataAdapter(sQuery, "SERVER=localhost;User ID=sa;PWD=<password>;Initial Catalog=DB_GREEK").Fill(dt);
+            SqlDataAdapter da = new SqlDataAdapter(sQuery, "SERVER=localhost;User ID=sa;PWD=<password>;Initial Catalog=DB_GREEK");
+            for (int i = 0; i < pValores.Length; i++)
+                da.SelectCommand.Parameters.AddWithValue("@p" + i, pValores[i]);
+            da.Fill(dt);
             return dt;
         }
 
         static DataRow Ocupacion(int iID_Ubicacion, string sFecha, string sHora)
         {
-            return Sql("select * from TBL_OCUPACION where ID_UBICACION = " + iID_Ubicacion + " and O_FECHA = '" + sFecha + "' and O_HORA = '" + sHora + "'").Rows[0];
+            return Sql("select * from TBL_OCUPACION where ID_UBICACION = @p0 and O_FECHA = @p1 and O_HORA = @p2", iID_Ubicacion, sFecha, sHora).Rows[0];
         }
 
         static void Contadores(DataRow dr, string sPosicion, int iOcupados, int iDisponibles, int iBloqueados)
@@ -102,7 +108,7 @@ namespace GreekBusiness.Tests
         [Fact]
         public void ConsultaEventos_HoraCorta_LanzaExceptionConElMensaje()
         {
-            Sql("insert into TBL_EVENTOS (TE_EVENTO, TE_FECHA, TE_HORARIO_I, TE_HORARIO_F, STATUS) values ('Corto', '20261220', '930', '1100', '1')");
+            Sql("insert into TBL_EVENTOS (TE_EVENTO, TE_FECHA, TE_HORARIO_I, TE_HORARIO_F, STATUS) values (@p0, @p1, @p2, @p3, @p4)", "Corto", "20261220", "930", "1100", "1");
             string sMensaje = Assert.Throws<ArgumentOutOfRangeException>(() => "930".Substring(2, 2)).Message;
 
             Exception err = Assert.Throws<Exception>(() => Horarios.ConsultaEventos(new ParametrosHorariosEventosEntidad { Fecha = "20261220" }));
