@@ -18,6 +18,7 @@ namespace GreekBusiness.Tests
     {
         public Servidores()
         {
+            Environment.SetEnvironmentVariable("GREEK_CONEXION", "SERVER=localhost;User ID=sa;PWD=<password>;Initial Catalog=DB_GREEK");
             string sDb = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "db");
             new ServidorSql(Path.Combine(sDb, "DB_GREEK.sql"), Path.Combine(sDb, "DATOS_EJEMPLO.sql")).Inicia(1433);
             new ServidorDisponibilidad().Inicia("http://*:5080/");
@@ -42,7 +43,7 @@ namespace GreekBusiness.Tests
         static DataTable Sql(string sQuery, params object[] pValores)
         {
             DataTable dt = new DataTable();
-            SqlDataAdapter da = new SqlDataAdapter(sQuery, "SERVER=localhost;User ID=sa;PWD=<password>;Initial Catalog=DB_GREEK");
+            SqlDataAdapter da = new SqlDataAdapter(sQuery, Environment.GetEnvironmentVariable("GREEK_CONEXION"));
             for (int i = 0; i < pValores.Length; i++)
                 da.SelectCommand.Parameters.AddWithValue("@p" + i, pValores[i]);
             da.Fill(dt);

@@ -99,7 +99,8 @@ namespace GreekBusiness.Horarios
         B_AdminGreek.C_TBL_OCUPACION M_Ocupacion = new B_AdminGreek.C_TBL_OCUPACION();
 
 
-        string sConexion = "SERVER=localhost;User ID=sa;PWD=<password>;Initial Catalog=DB_GREEK";
+        // The connection string, credentials included, comes from the GREEK_CONEXION setting.
+        string sConexion = Environment.GetEnvironmentVariable("GREEK_CONEXION");
 
         /// <summary>
         /// Returns one entry per event of the given date, labelled with its name and time range.
