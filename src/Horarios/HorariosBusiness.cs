@@ -68,8 +68,7 @@ namespace GreekBusiness.Horarios
                             string dataObjects = reader.ReadToEnd();
                             // The response body must be a JSON array whose fields match
                             // HorariosEntidad.
-                            List<HorariosEntidad> myDeserializedObjList = (List<HorariosEntidad>)Newtonsoft.Json.JsonConvert.DeserializeObject(dataObjects, typeof(List<HorariosEntidad>));
-                            return myDeserializedObjList;
+                            return JsonConvert.DeserializeObject<List<HorariosEntidad>>(dataObjects);
                         }
                     }
                 }
