@@ -107,7 +107,7 @@ namespace GreekBusiness.Horarios
         public List<HorariosEventosEntidad> ConsultaEventos(ParametrosHorariosEventosEntidad pBusqueda)
         {
             List<HorariosEventosEntidad> list = new List<HorariosEventosEntidad>();
-            DataSet DS_Secciones;
+            DataSet DS_Eventos;
             string sTraerTexto = "";
 
             try
@@ -116,15 +116,15 @@ namespace GreekBusiness.Horarios
                 FG_Logs.EnviaTextoLog(pBusqueda.Fecha.ToString(), "Greek","Eventos");
 
                 // The "T" arguments and "1" are passed as given to F_GET_TBL_EVENTOS.
-                DS_Secciones = TblEventos.F_GET_TBL_EVENTOS("T", pBusqueda.Fecha, "T", "T", "1", sConexion);
-                FG_Logs.EnviaTextoLog(DS_Secciones.GetXml().ToString(), "Greek","Eventos");
-                if (DS_Secciones.Tables[0].Rows.Count >= 1)
+                DS_Eventos = TblEventos.F_GET_TBL_EVENTOS("T", pBusqueda.Fecha, "T", "T", "1", sConexion);
+                FG_Logs.EnviaTextoLog(DS_Eventos.GetXml().ToString(), "Greek","Eventos");
+                if (DS_Eventos.Tables[0].Rows.Count >= 1)
                 {
                     // The column is added before the loop because every row is assigned a Mensaje
                     // value below.
-                    DS_Secciones.Tables[0].Columns.Add("Mensaje");
+                    DS_Eventos.Tables[0].Columns.Add("Mensaje");
 
-                    foreach (DataRow dr in DS_Secciones.Tables[0].Rows)
+                    foreach (DataRow dr in DS_Eventos.Tables[0].Rows)
                     {
                         sTraerTexto = "";
 
@@ -136,7 +136,7 @@ namespace GreekBusiness.Horarios
                         dr["Mensaje"] = dr["TE_EVENTO"].ToString() +" "+ sTraerTexto;
                     }
 
-                    list = (from dr in DS_Secciones.Tables[0].Rows.Cast<DataRow>()
+                    list = (from dr in DS_Eventos.Tables[0].Rows.Cast<DataRow>()
                             select new HorariosEventosEntidad
                             {
                                 // ID_EVENTO holds the raw start time, not an event key, so callers
@@ -160,15 +160,15 @@ namespace GreekBusiness.Horarios
         public List<HorariosFechaEntidad> ConsultaHorarios_(ParametrosHorariosEntidad pBusqueda, string pOpcion)
         {
             List<HorariosFechaEntidad> list = new List<HorariosFechaEntidad>();
-            DataSet DS_Secciones;
+            DataSet DS_Horarios;
 
             try
             {
-                DS_Secciones = F_Horarios.F_GET_TBL_HORARIOS_FECHA(pBusqueda.Fecha.ToString(), sConexion);
+                DS_Horarios = F_Horarios.F_GET_TBL_HORARIOS_FECHA(pBusqueda.Fecha.ToString(), sConexion);
 
-                if (DS_Secciones.Tables[0].Rows.Count >= 1)
+                if (DS_Horarios.Tables[0].Rows.Count >= 1)
                 {
-                    list = (from dr in DS_Secciones.Tables[0].Rows.Cast<DataRow>()
+                    list = (from dr in DS_Horarios.Tables[0].Rows.Cast<DataRow>()
                             select new HorariosFechaEntidad
                             {
                                 O_HORA = dr["H_HORA"].ToString()
@@ -222,15 +222,15 @@ namespace GreekBusiness.Horarios
         public List<HorariosEntidad> ConsultaUbicacion(ParametrosHorariosEntidad pBusqueda, string pOpcion)
         {
             List<HorariosEntidad> list = new List<HorariosEntidad>();
-            DataSet DS_Secciones;
+            DataSet DS_Ubicaciones;
 
             try
             {
-                DS_Secciones = Secciones.F_SP_GET_UBICACION_ALL(pBusqueda.Fecha.ToString(), pBusqueda.Hora.ToString(), pBusqueda.Seccion.ToString(), sConexion);
+                DS_Ubicaciones = Secciones.F_SP_GET_UBICACION_ALL(pBusqueda.Fecha.ToString(), pBusqueda.Hora.ToString(), pBusqueda.Seccion.ToString(), sConexion);
 
-                if (DS_Secciones.Tables[0].Rows.Count >= 1)
+                if (DS_Ubicaciones.Tables[0].Rows.Count >= 1)
                 {
-                    list = (from dr in DS_Secciones.Tables[0].Rows.Cast<DataRow>()
+                    list = (from dr in DS_Ubicaciones.Tables[0].Rows.Cast<DataRow>()
                             select new HorariosEntidad
                             {
                                 O_BAND = dr["O_BAND"].ToString(),
