@@ -117,7 +117,7 @@ namespace GreekBusiness.Horarios
 
                 // The "T" arguments and "1" are passed as given to F_GET_TBL_EVENTOS.
                 DS_Eventos = TblEventos.F_GET_TBL_EVENTOS("T", pBusqueda.Fecha, "T", "T", "1", sConexion);
-                FG_Logs.EnviaTextoLog(DS_Eventos.GetXml().ToString(), "Greek","Eventos");
+                FG_Logs.EnviaTextoLog(DS_Eventos.GetXml(), "Greek","Eventos");
                 if (DS_Eventos.Tables[0].Rows.Count >= 1)
                 {
                     // The column is added before the loop because every row is assigned a Mensaje
@@ -264,8 +264,8 @@ namespace GreekBusiness.Horarios
             using (SqlCommand cmd = new SqlCommand(sQuery, cn))
             {
                 cmd.Parameters.AddWithValue("@ID_UBICACION", iID_Ubicacion);
-                cmd.Parameters.AddWithValue("@O_FECHA", (object)sFecha ?? "");
-                cmd.Parameters.AddWithValue("@O_HORA", (object)sHora ?? "");
+                cmd.Parameters.AddWithValue("@O_FECHA", sFecha ?? "");
+                cmd.Parameters.AddWithValue("@O_HORA", sHora ?? "");
                 using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                 {
                     da.Fill(ds);
